@@ -496,13 +496,12 @@ internal static partial class Module1
 	}
 
 	/// <summary>
-	/// Deletes the folder only when it has no files, then walks up to the parent and repeats.
-	/// Directory.Delete without the recursive flag throws if subfolders remain, so a folder that
-	/// holds only subfolders raises an IOException here instead of being skipped.
+	/// Deletes the folder only when it holds nothing at all, then walks up to the parent and
+	/// repeats, so pruning stops at the first folder that holds a file or a subfolder.
 	/// </summary>
 	internal static void PruneDown(string name)
 	{
-		if (Directory.Exists(name) && Directory.GetFiles(name).Length == 0)
+		if (Directory.Exists(name) && Directory.GetFileSystemEntries(name).Length == 0)
 		{
 			Directory.Delete(name);
 			// At a drive root GetParent returns null, so this line throws if pruning ever climbs

@@ -1,0 +1,38 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security;
+using KernelManageObject;
+
+internal static partial class Module1
+{
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static ry* cho(ry* root, CLMManageObject t)
+	{
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
+		gCHandle.Target = t;
+		return root;
+	}
+
+	internal unsafe static std.rs* cpj(std.rs* iterator)
+	{
+		*(int*)iterator = 0;
+		*(int*)((byte*)iterator + 4) = 0;
+		*(int*)((byte*)iterator + 8) = 0;
+		return iterator;
+	}
+
+	internal unsafe static void cpi(std.rs* iterator)
+	{
+	}
+
+	internal unsafe static std.rx* cpk(std.rx* value)
+	{
+		*(int*)value = 0;
+		*(int*)((byte*)value + 4) = 0;
+		*(int*)((byte*)value + 8) = 0;
+		*(int*)((byte*)value + 12) = 0;
+		return value;
+	}
+}
