@@ -125,14 +125,16 @@ public unsafe class MemoryTests
 	[Fact]
 	public void HolderAssignmentMovesAndResetDisposesOnlyAnother()
 	{
+		int* strings = stackalloc int[2];
+		Module1.ConstructString((msclr.pj*)strings, "old");
+		Module1.ConstructString((msclr.pj*)(strings + 1), "moved");
+		Module1.AssignString((msclr.pj*)strings, (msclr.pj*)(strings + 1));
+		Assert.Equal("moved", Module1.GetStringValue((msclr.pj*)strings));
+		Assert.False(Module1.HasString((msclr.pj*)(strings + 1)));
 		int* pair = stackalloc int[4];
-		Module1.ConstructString((msclr.pj*)pair, "old");
-		Module1.ConstructString((msclr.pj*)(pair + 1), "moved");
-		Module1.AssignString((msclr.pj*)pair, (msclr.pj*)(pair + 1));
-		Assert.Equal("moved", Module1.GetStringValue((msclr.pj*)pair));
-		Assert.False(Module1.HasString((msclr.pj*)(pair + 1)));
 		XmlDocument xml = new XmlDocument();
 		Module1.ConstructXmlDocument((msclr.pk*)pair, (XmlDocument)null);
+		Module1.ConstructString((msclr.pj*)(pair + 1), "old");
 		Module1.ConstructXmlDocument((msclr.pk*)(pair + 2), xml);
 		Module1.ConstructString((msclr.pj*)(pair + 3), "name");
 		Module1.AssignXmlHolder((LMXML*)pair, (LMXML*)(pair + 2));
