@@ -28,7 +28,18 @@ internal static partial class Module1
 	{
 		string from = new string((char*)lpExistingFileName);
 		string to = new string((char*)lpNewFileName);
-		return Succeeds(() => File.Move(from, to));
+		// As in Win32, a folder moves with its contents.
+		return Succeeds(() =>
+		{
+			if (Directory.Exists(from))
+			{
+				Directory.Move(from, to);
+			}
+			else
+			{
+				File.Move(from, to);
+			}
+		});
 	}
 
 	internal unsafe static int CopyFileW(ushort* lpExistingFileName, ushort* lpNewFileName, int bFailIfExists)

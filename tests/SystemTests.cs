@@ -19,12 +19,13 @@ public unsafe class SystemTests
 		Assert.NotEqual(0, Module1.CreateDirectory(Wide(At("sub")), null));
 		Assert.NotEqual(0, Module1.CopyFile(Wide(At("a.txt")), Wide(At("sub/b.txt")), 1));
 		Assert.NotEqual(0, Module1.MoveFile(Wide(At("sub/b.txt")), Wide(At("sub/c.txt"))));
-		Assert.Equal("a", File.ReadAllText(At("sub/c.txt")));
-		Assert.NotEqual(0, Module1.DeleteFile(Wide(At("sub/c.txt"))));
-		Assert.Empty(Directory.GetFileSystemEntries(At("sub")));
+		Assert.NotEqual(0, Module1.MoveFile(Wide(At("sub")), Wide(At("moved"))));
+		Assert.Equal("a", File.ReadAllText(At("moved/c.txt")));
+		Assert.NotEqual(0, Module1.DeleteFile(Wide(At("moved/c.txt"))));
+		Assert.Empty(Directory.GetFileSystemEntries(At("moved")));
 		string before = Environment.CurrentDirectory;
-		Assert.NotEqual(0, Module1.SetCurrentDirectory(Wide(At("sub"))));
-		Assert.Equal(At("sub"), Environment.CurrentDirectory);
+		Assert.NotEqual(0, Module1.SetCurrentDirectory(Wide(At("moved"))));
+		Assert.Equal(At("moved"), Environment.CurrentDirectory);
 		Environment.CurrentDirectory = before;
 	}
 
@@ -41,6 +42,8 @@ public unsafe class SystemTests
 		Assert.Equal("a", File.ReadAllText(At("b.txt")));
 		Assert.Equal(0, Module1.CopyFile(Wide(At("missing.txt")), Wide(At("c.txt")), 0));
 		Assert.Equal(0, Module1.MoveFile(Wide(At("a.txt")), Wide(At("b.txt"))));
+		Directory.CreateDirectory(At("sub"));
+		Assert.Equal(0, Module1.MoveFile(Wide(At("sub")), Wide(At("b.txt"))));
 		Assert.Equal(0, Module1.MoveFile(Wide(At("missing.txt")), Wide(At("c.txt"))));
 		Assert.Equal(0, Module1.DeleteFile(Wide(At("missing.txt"))));
 		Assert.Equal(0, Module1.SetCurrentDirectory(Wide(At("missing"))));
