@@ -867,6 +867,8 @@ internal static partial class Module1
 			// below forwards to.
 			GetHandleManageObject((ry*)((byte*)objet + 6432)).DrawThumbnail(graphics, paramw, paramh);
 			void* ptr = bitmap.GetHbitmap().ToPointer();
+			graphics.Dispose();
+			bitmap.Dispose();
 			*(int*)((byte*)objet + 6596) = (int)ptr;
 			result = (HBITMAP__*)ptr;
 		}
@@ -903,7 +905,9 @@ internal static partial class Module1
 		// The bitmap is selected into the memory DC, drawn into, and copied to the target.
 		// Selecting the original bitmap back before deleting is required, because a GDI bitmap
 		// cannot be deleted while it is selected.
-		HBITMAP__* ptr2 = (HBITMAP__*)new Bitmap(w, h).GetHbitmap().ToPointer();
+		Bitmap bitmap = new Bitmap(w, h);
+		HBITMAP__* ptr2 = (HBITMAP__*)bitmap.GetHbitmap().ToPointer();
+		bitmap.Dispose();
 		ptr2 = (HBITMAP__*)SelectObject(ptr, (void*)ptr2);
 		cpt((OBJET*)objet, ptr);
 		cpv((OBJET*)objet, ptr, 0, 0);
