@@ -32,7 +32,7 @@ internal static partial class Module1
 
 	internal unsafe static ushort* wcsrchr(ushort* _String, ushort _C)
 	{
-		return cqq(_String, _C);
+		return Crt.wcsrchr(_String, _C);
 	}
 
 	[SpecialName]
@@ -48,17 +48,17 @@ internal static partial class Module1
 
 	internal unsafe static sbyte* strchr(sbyte* _String, int _Ch)
 	{
-		return cqr(_String, _Ch);
+		return Crt.strchr(_String, _Ch);
 	}
 
 	internal unsafe static sbyte* strrchr(sbyte* _String, int _Ch)
 	{
-		return cqs(_String, _Ch);
+		return Crt.strrchr(_String, _Ch);
 	}
 
 	internal unsafe static sbyte* strstr(sbyte* _String, sbyte* _SubString)
 	{
-		return cqt(_String, _SubString);
+		return Crt.strstr(_String, _SubString);
 	}
 
 	internal unsafe static uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, ushort* lpBuffer, uint nSize, sbyte** Arguments)
@@ -379,7 +379,7 @@ internal static partial class Module1
 		uint num = _Bytes + 35u;
 		if (num <= _Bytes)
 		{
-			bzj();
+			_Throw_bad_array_new_length();
 		}
 		// Pointers are truncated to 32 bits here and throughout this file, so this code assumes a
 		// 32-bit process.
@@ -408,12 +408,12 @@ internal static partial class Module1
 
 	internal unsafe static ushort* wcschr(ushort* _String, ushort _C)
 	{
-		return cqx(_String, _C);
+		return Crt.wcschr(_String, _C);
 	}
 
 	internal unsafe static ushort* wcsstr(ushort* _String, ushort* _SubStr)
 	{
-		return cqy(_String, _SubStr);
+		return Crt.wcsstr(_String, _SubStr);
 	}
 
 	internal unsafe static int SetCurrentDirectory(ushort* lpPathName)
@@ -1135,7 +1135,7 @@ internal static partial class Module1
 	{
 		if (_Count > 536870911u)
 		{
-			bzj();
+			_Throw_bad_array_new_length();
 		}
 		uint num = _Count * 8u;
 		void* result;
@@ -1215,7 +1215,7 @@ internal static partial class Module1
 	{
 		if (_Count > 536870911u)
 		{
-			bzj();
+			_Throw_bad_array_new_length();
 		}
 		return _Count * 8u;
 	}

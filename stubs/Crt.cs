@@ -17,7 +17,7 @@ internal static partial class Module1
 		Marshal.FreeHGlobal(new IntPtr(_Block));
 	}
 
-	internal static void bzj()
+	internal static void _Throw_bad_array_new_length()
 	{
 		throw new OutOfMemoryException("The requested array size cannot be allocated.");
 	}
@@ -77,63 +77,69 @@ internal static partial class Module1
 		return difference;
 	}
 
-	// wcsrchr: the last occurrence; the terminator can be found.
-	internal unsafe static ushort* cqq(ushort* _String, ushort _C)
+	/// <summary>
+	/// The C runtime's string searches, kept apart from Module1's overloads of the same names.
+	/// </summary>
+	internal static class Crt
 	{
-		ushort* found = null;
-		do
+		// The last occurrence; the terminator can be found.
+		internal unsafe static ushort* wcsrchr(ushort* _String, ushort _C)
 		{
-			if (*_String == _C)
+			ushort* found = null;
+			do
 			{
-				found = _String;
+				if (*_String == _C)
+				{
+					found = _String;
+				}
+			}
+			while (*_String++ != 0);
+			return found;
+		}
+
+		// The first occurrence; the terminator can be found.
+		internal unsafe static ushort* wcschr(ushort* _String, ushort _C)
+		{
+			for (; *_String != _C; _String++)
+			{
+				if (*_String == 0)
+				{
+					return null;
+				}
+			}
+			return _String;
+		}
+
+		// The first occurrence; an empty needle matches at the start.
+		internal unsafe static ushort* wcsstr(ushort* _String, ushort* _SubStr)
+		{
+			for (; ; _String++)
+			{
+				ushort* text = _String;
+				ushort* needle = _SubStr;
+				while (*needle != 0 && *text == *needle)
+				{
+					text++;
+					needle++;
+				}
+				if (*needle == 0)
+				{
+					return _String;
+				}
+				if (*_String == 0)
+				{
+					return null;
+				}
 			}
 		}
-		while (*_String++ != 0);
-		return found;
+
+		[DllImport("msvcrt.dll")]
+		internal unsafe static extern sbyte* strchr(sbyte* _String, int _Ch);
+
+		[DllImport("msvcrt.dll")]
+		internal unsafe static extern sbyte* strrchr(sbyte* _String, int _Ch);
+
+		[DllImport("msvcrt.dll")]
+		internal unsafe static extern sbyte* strstr(sbyte* _String, sbyte* _SubString);
 	}
-
-	// wcschr: the first occurrence; the terminator can be found.
-	internal unsafe static ushort* cqx(ushort* _String, ushort _C)
-	{
-		for (; *_String != _C; _String++)
-		{
-			if (*_String == 0)
-			{
-				return null;
-			}
-		}
-		return _String;
-	}
-
-	// wcsstr: the first occurrence; an empty needle matches at the start.
-	internal unsafe static ushort* cqy(ushort* _String, ushort* _SubStr)
-	{
-		for (; ; _String++)
-		{
-			ushort* text = _String;
-			ushort* needle = _SubStr;
-			while (*needle != 0 && *text == *needle)
-			{
-				text++;
-				needle++;
-			}
-			if (*needle == 0)
-			{
-				return _String;
-			}
-			if (*_String == 0)
-			{
-				return null;
-			}
-		}
-	}
-
-	[DllImport("msvcrt.dll", EntryPoint = "strchr")]
-	internal unsafe static extern sbyte* cqr(sbyte* _String, int _Ch);
-
-	[DllImport("msvcrt.dll", EntryPoint = "strrchr")]
-	internal unsafe static extern sbyte* cqs(sbyte* _String, int _Ch);
-
-	[DllImport("msvcrt.dll", EntryPoint = "strstr")]
-	internal unsafe static extern sbyte* cqt(sbyte* _String, sbyte* _SubString);
 }
