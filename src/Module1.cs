@@ -535,9 +535,9 @@ internal static partial class Module1
 		{
 			return null;
 		}
-		for (int num = 0; num < clh((LIST*)list); num++)
+		for (int num = 0; num < GetListCount((LIST*)list); num++)
 		{
-			ushort* frameName = cnw((LMSTRING*)((byte*)clr(list, num) + 8));
+			ushort* frameName = GetLMStringText((LMSTRING*)((byte*)GetBorderFrameAt(list, num) + 8));
 			ushort* frameEnd = frameName;
 			while (*frameEnd != 0)
 			{
@@ -551,9 +551,9 @@ internal static partial class Module1
 			// Comparing lengths first skips the case-insensitive comparison for names that cannot
 			// match. Only an exact case-insensitive match returns a frame; the first match in list
 			// order wins.
-			if (frameEnd - frameName == nameEnd - name && _wcsicmp(cnw((LMSTRING*)((byte*)clr(list, num) + 8)), name) == 0)
+			if (frameEnd - frameName == nameEnd - name && _wcsicmp(GetLMStringText((LMSTRING*)((byte*)GetBorderFrameAt(list, num) + 8)), name) == 0)
 			{
-				return clr(list, num);
+				return GetBorderFrameAt(list, num);
 			}
 		}
 		return null;
@@ -909,9 +909,9 @@ internal static partial class Module1
 		HBITMAP__* ptr2 = (HBITMAP__*)bitmap.GetHbitmap().ToPointer();
 		bitmap.Dispose();
 		ptr2 = (HBITMAP__*)SelectObject(ptr, (void*)ptr2);
-		cpt((OBJET*)objet, ptr);
-		cpv((OBJET*)objet, ptr, 0, 0);
-		cez(objet, ptr, 0, 0, w, h, false);
+		PrepareObjetDC((OBJET*)objet, ptr);
+		PrepareObjetDCAt((OBJET*)objet, ptr, 0, 0);
+		DrawObjet(objet, ptr, 0, 0, w, h, false);
 		// 13369376 is SRCCOPY (0x00CC0020), a straight copy of the memory DC into the target DC.
 		BitBlt(hdc, 0, 0, w, h, ptr, 0, 0, 13369376u);
 		ptr2 = (HBITMAP__*)SelectObject(ptr, (void*)ptr2);
@@ -939,7 +939,7 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static OBJET* CopyObjet(OBJET_WRP_MANAGE* objet, OBJET* source)
 	{
-		cqb((OBJET*)objet, source);
+		AssignObjet((OBJET*)objet, source);
 		CLMManageObject cLMManageObject = GetHandleManageObject((ry*)((byte*)source + 6432));
 		GetHandleManageObject((ry*)((byte*)objet + 6432)).CopyFrom(cLMManageObject);
 		return (OBJET*)objet;
@@ -951,14 +951,14 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static void OnObjetSelected(OBJET_WRP_MANAGE* objet)
 	{
-		cpy((OBJET*)objet);
+		SelectObjet((OBJET*)objet);
 		GetHandleManageObject((ry*)((byte*)objet + 6432)).Selected();
 	}
 
 	internal unsafe static void OnObjetUnselected(OBJET_WRP_MANAGE* objet)
 	{
 		GetHandleManageObject((ry*)((byte*)objet + 6432)).UnSelected();
-		cpz((OBJET*)objet);
+		UnselectObjet((OBJET*)objet);
 	}
 
 	internal unsafe static void OnObjetParentChanged(OBJET_WRP_MANAGE* objet)
@@ -987,7 +987,7 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static void ScrollObjetView(OBJET_WRP_MANAGE* objet, int x, int y)
 	{
-		cpd((OBJET*)objet, x, y);
+		ScrollObjet((OBJET*)objet, x, y);
 		GetHandleManageObject((ry*)((byte*)objet + 6432)).ViewScrollNotify(x, y);
 	}
 

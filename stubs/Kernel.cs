@@ -24,55 +24,55 @@ internal static partial class Module1
 		*height = *(int*)((byte*)pTop + 12);
 	}
 
-	internal unsafe static int clh(LIST* list)
+	internal unsafe static int GetListCount(LIST* list)
 	{
 		return *(int*)list;
 	}
 
-	internal unsafe static BORDERFRAME* clr(BORDERFRAME_LIST* list, int index)
+	internal unsafe static BORDERFRAME* GetBorderFrameAt(BORDERFRAME_LIST* list, int index)
 	{
 		int* items = (int*)*(int*)((byte*)list + 4);
 		return (BORDERFRAME*)items[index];
 	}
 
-	internal unsafe static ushort* cnw(LMSTRING* text)
+	internal unsafe static ushort* GetLMStringText(LMSTRING* text)
 	{
 		return (ushort*)*(int*)text;
 	}
 
-	internal unsafe static void cqb(OBJET* objet, OBJET* source)
+	internal unsafe static void AssignObjet(OBJET* objet, OBJET* source)
 	{
 		Buffer.MemoryCopy(source, objet, 6432, 6432);
 	}
 
-	internal unsafe static void cpy(OBJET* objet)
+	internal unsafe static void SelectObjet(OBJET* objet)
 	{
 		*(int*)((byte*)objet + 24) = 1;
 	}
 
-	internal unsafe static void cpz(OBJET* objet)
+	internal unsafe static void UnselectObjet(OBJET* objet)
 	{
 		*(int*)((byte*)objet + 24) = 0;
 	}
 
-	internal unsafe static void cpd(OBJET* objet, int x, int y)
+	internal unsafe static void ScrollObjet(OBJET* objet, int x, int y)
 	{
 		*(int*)((byte*)objet + 16) = x;
 		*(int*)((byte*)objet + 20) = y;
 	}
 
-	internal unsafe static void cpt(OBJET* objet, HDC__* hdc)
+	internal unsafe static void PrepareObjetDC(OBJET* objet, HDC__* hdc)
 	{
 	}
 
-	internal unsafe static void cpv(OBJET* objet, HDC__* hdc, int x, int y)
+	internal unsafe static void PrepareObjetDCAt(OBJET* objet, HDC__* hdc, int x, int y)
 	{
 	}
 
 	/// <summary>
 	/// Draws the object's page object into the DC at (x, y).
 	/// </summary>
-	internal unsafe static void cez(OBJET_WRP_MANAGE* objet, HDC__* hdc, int x, int y, int w, int h, bool selection)
+	internal unsafe static void DrawObjet(OBJET_WRP_MANAGE* objet, HDC__* hdc, int x, int y, int w, int h, bool selection)
 	{
 		using (Graphics graphics = GraphicsOfDC(hdc))
 		{
