@@ -822,13 +822,13 @@ internal static partial class Module1
 
 	internal unsafe static std.rr* ConstructVectorIterator(std.rr* iterator)
 	{
-		cpj((std.rs*)iterator);
+		ConstructVectorConstIterator((std.rs*)iterator);
 		return iterator;
 	}
 
 	internal unsafe static void DestroyVectorIterator(std.rr* iterator)
 	{
-		cpi((std.rs*)iterator);
+		DestroyVectorConstIterator((std.rs*)iterator);
 	}
 
 	/// <summary>
@@ -1045,7 +1045,7 @@ internal static partial class Module1
 
 	internal unsafe static std.rw* ConstructVectorPair(std.rw* pair, std._Zero_then_variadic_args_t tag)
 	{
-		cpk((std.rx*)pair);
+		ConstructVectorValue((std.rx*)pair);
 		return pair;
 	}
 
@@ -1172,7 +1172,7 @@ internal static partial class Module1
 				IDisposable disposable = GetHandleManageObject((ry*)root) as IDisposable;
 				disposable?.Dispose();
 			}
-			cho((ry*)root, _new_ptr);
+			SetHandleManageObject((ry*)root, _new_ptr);
 		}
 	}
 
