@@ -83,7 +83,7 @@ namespace Example
 			{
 				((byte*)objet)[i] = 0;
 			}
-			Module1.ConstructManageObject((msclr.rt*)((byte*)objet + 6432), new PageObject(args[1]));
+			Module1.ConstructManageObject((msclr.auto_gcroot_CLMManageObject*)((byte*)objet + 6432), new PageObject(args[1]));
 
 			HBITMAP__* thumbnail = Module1.GetThumbnail(objet, 160, 120);
 			using (Image image = Image.FromHbitmap((IntPtr)thumbnail))
@@ -110,7 +110,7 @@ namespace Example
 			Console.WriteLine("OnObjetUnselected: selected flag " + *(int*)((byte*)objet + 24));
 
 			Module1.DeleteThumbnail(objet);
-			Module1.FreeManageObjectHandle((ry*)((byte*)objet + 6432));
+			Module1.FreeManageObjectHandle((gcroot_CLMManageObject*)((byte*)objet + 6432));
 			Marshal.FreeHGlobal((IntPtr)objet);
 			return 0;
 		}

@@ -8,14 +8,14 @@ internal static partial class Module1
 {
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static ry* SetHandleManageObject(ry* root, CLMManageObject t)
+	internal unsafe static gcroot_CLMManageObject* SetHandleManageObject(gcroot_CLMManageObject* root, CLMManageObject t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		gCHandle.Target = t;
 		return root;
 	}
 
-	internal unsafe static std.rs* ConstructVectorConstIterator(std.rs* iterator)
+	internal unsafe static std._Vector_const_iterator* ConstructVectorConstIterator(std._Vector_const_iterator* iterator)
 	{
 		*(int*)iterator = 0;
 		*(int*)((byte*)iterator + 4) = 0;
@@ -23,11 +23,11 @@ internal static partial class Module1
 		return iterator;
 	}
 
-	internal unsafe static void DestroyVectorConstIterator(std.rs* iterator)
+	internal unsafe static void DestroyVectorConstIterator(std._Vector_const_iterator* iterator)
 	{
 	}
 
-	internal unsafe static std.rx* ConstructVectorValue(std.rx* value)
+	internal unsafe static std._Vector_val* ConstructVectorValue(std._Vector_val* value)
 	{
 		*(int*)value = 0;
 		*(int*)((byte*)value + 4) = 0;

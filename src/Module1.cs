@@ -167,31 +167,31 @@ internal static partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.kb* ForwardAllocator(std.kb* _Arg)
+	internal unsafe static std.allocator_char* ForwardAllocator(std.allocator_char* _Arg)
 	{
 		return _Arg;
 	}
 
-	internal unsafe static void DestroyStringBuffer(std.jy._Bxty* buffer)
+	internal unsafe static void DestroyStringBuffer(std._String_val._Bxty* buffer)
 	{
 	}
 
-	internal unsafe static std.kb* ConstructAllocator(std.kb* allocator, std.kb* _Al)
+	internal unsafe static std.allocator_char* ConstructAllocator(std.allocator_char* allocator, std.allocator_char* _Al)
 	{
 		return allocator;
 	}
 
-	internal unsafe static std.kb* GetAllocator(std.hr* container)
+	internal unsafe static std.allocator_char* GetAllocator(std.basic_string_char* container)
 	{
-		return (std.kb*)container;
+		return (std.allocator_char*)container;
 	}
 
-	internal unsafe static std.kb* GetAllocatorConst(std.hr* container)
+	internal unsafe static std.allocator_char* GetAllocatorConst(std.basic_string_char* container)
 	{
-		return (std.kb*)container;
+		return (std.allocator_char*)container;
 	}
 
-	internal unsafe static std.kb* MoveAllocator(std.kb* _Arg)
+	internal unsafe static std.allocator_char* MoveAllocator(std.allocator_char* _Arg)
 	{
 		return _Arg;
 	}
@@ -201,7 +201,7 @@ internal static partial class Module1
 	/// is restored afterwards. The caller therefore sees its capacity unchanged, while the buffer
 	/// actually holds capacity + 1 chars.
 	/// </summary>
-	internal unsafe static sbyte* AllocateForCapacity(std.kb* _Al, uint* _Capacity)
+	internal unsafe static sbyte* AllocateForCapacity(std.allocator_char* _Al, uint* _Capacity)
 	{
 		*(int*)_Capacity = *(int*)_Capacity + 1;
 		uint num = (uint)(*(int*)_Capacity);
@@ -220,7 +220,7 @@ internal static partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static std.jy* AddressOfStringValue(std.jy* _Val)
+	internal unsafe static std._String_val* AddressOfStringValue(std._String_val* _Val)
 	{
 		return _Val;
 	}
@@ -230,26 +230,26 @@ internal static partial class Module1
 		*(int*)_Obj = *(int*)source;
 	}
 
-	internal unsafe static std.kb* GetStringAllocator(std.ju* value)
+	internal unsafe static std.allocator_char* GetStringAllocator(std._String_compressed_pair* value)
 	{
-		return (std.kb*)value;
+		return (std.allocator_char*)value;
 	}
 
-	internal unsafe static std.kb* GetStringAllocatorConst(std.ju* value)
+	internal unsafe static std.allocator_char* GetStringAllocatorConst(std._String_compressed_pair* value)
 	{
-		return (std.kb*)value;
+		return (std.allocator_char*)value;
 	}
 
-	internal unsafe static void ConstructStringBuffer(std.jy._Bxty* buffer)
+	internal unsafe static void ConstructStringBuffer(std._String_val._Bxty* buffer)
 	{
 	}
 
-	internal unsafe static void DestroyStringValue(std.jy* value)
+	internal unsafe static void DestroyStringValue(std._String_val* value)
 	{
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsLargeString(std.jy* value)
+	internal unsafe static bool IsLargeString(std._String_val* value)
 	{
 		// A stored capacity above 15 means the characters live in a heap buffer and not in the
 		// inline small buffer.
@@ -273,11 +273,11 @@ internal static partial class Module1
 		return result;
 	}
 
-	internal unsafe static void SwapAllocatorProxies(std.hr* container, std.hr* _Right)
+	internal unsafe static void SwapAllocatorProxies(std.basic_string_char* container, std.basic_string_char* _Right)
 	{
 	}
 
-	internal unsafe static uint GetMaxStringSize(std.hr* container)
+	internal unsafe static uint GetMaxStringSize(std.basic_string_char* container)
 	{
 		return 2147483647u;
 	}
@@ -287,7 +287,7 @@ internal static partial class Module1
 		*_Left = *_Right;
 	}
 
-	internal unsafe static sbyte* AllocateCharsFor(std.kb* _Al, uint* _Count)
+	internal unsafe static sbyte* AllocateCharsFor(std.allocator_char* _Al, uint* _Count)
 	{
 		return AllocateChars(_Al, (uint)(*(int*)_Count));
 	}
@@ -316,7 +316,7 @@ internal static partial class Module1
 		return 2147483647;
 	}
 
-	internal unsafe static uint GetAllocatorMaxSize(std.kb* allocator)
+	internal unsafe static uint GetAllocatorMaxSize(std.allocator_char* allocator)
 	{
 		return uint.MaxValue;
 	}
@@ -326,7 +326,7 @@ internal static partial class Module1
 	/// A zero count returns null without allocating, so callers must accept null for an empty
 	/// request.
 	/// </summary>
-	internal unsafe static sbyte* AllocateChars(std.kb* allocator, uint _Count)
+	internal unsafe static sbyte* AllocateChars(std.allocator_char* allocator, uint _Count)
 	{
 		void* result;
 		if (_Count == 0u)
@@ -447,8 +447,8 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static LMXML* AssignXmlHolder(LMXML* target, LMXML* _right)
 	{
-		AssignXmlDocument((msclr.pk*)target, (msclr.pk*)_right);
-		AssignString((msclr.pj*)((byte*)target + 4), (msclr.pj*)((byte*)_right + 4));
+		AssignXmlDocument((msclr.auto_gcroot_XmlDocument*)target, (msclr.auto_gcroot_XmlDocument*)_right);
+		AssignString((msclr.auto_gcroot_String*)((byte*)target + 4), (msclr.auto_gcroot_String*)((byte*)_right + 4));
 		return target;
 	}
 
@@ -564,24 +564,24 @@ internal static partial class Module1
 		return FindBorderFrame(gListBorderFrames, name);
 	}
 
-	internal unsafe static string GetStringValue(msclr.pj* root)
+	internal unsafe static string GetStringValue(msclr.auto_gcroot_String* root)
 	{
-		return GetHandleString((pl*)root);
+		return GetHandleString((gcroot_String*)root);
 	}
 
 	/// <summary>
 	/// This has move semantics: the source handle is emptied before the target takes the string, so
 	/// the source reads as null afterwards.
 	/// </summary>
-	internal unsafe static msclr.pj* AssignString(msclr.pj* target, msclr.pj* _right)
+	internal unsafe static msclr.auto_gcroot_String* AssignString(msclr.auto_gcroot_String* target, msclr.auto_gcroot_String* _right)
 	{
-		string t = GetHandleString((pl*)_right);
-		SetHandleString((pl*)_right, null);
+		string t = GetHandleString((gcroot_String*)_right);
+		SetHandleString((gcroot_String*)_right, null);
 		ResetString(target, t);
 		return target;
 	}
 
-	internal unsafe static msclr.pj* AssignString(msclr.pj* target, string _right)
+	internal unsafe static msclr.auto_gcroot_String* AssignString(msclr.auto_gcroot_String* target, string _right)
 	{
 		ResetString(target, _right);
 		return target;
@@ -592,56 +592,56 @@ internal static partial class Module1
 	/// for the target. Both handles must still be freed.
 	/// </summary>
 	[SpecialName]
-	internal unsafe static msclr.pj* ConstructString(msclr.pj* target, msclr.pj* _right)
+	internal unsafe static msclr.auto_gcroot_String* ConstructString(msclr.auto_gcroot_String* target, msclr.auto_gcroot_String* _right)
 	{
-		string t = GetHandleString((pl*)_right);
-		SetHandleString((pl*)_right, null);
+		string t = GetHandleString((gcroot_String*)_right);
+		SetHandleString((gcroot_String*)_right, null);
 		*(int*)target = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return target;
 	}
 
-	internal unsafe static msclr.pj* ConstructString(msclr.pj* target, string _ptr)
+	internal unsafe static msclr.auto_gcroot_String* ConstructString(msclr.auto_gcroot_String* target, string _ptr)
 	{
 		*(int*)target = ((IntPtr)GCHandle.Alloc(_ptr)).ToInt32();
 		return target;
 	}
 
-	internal unsafe static XmlDocument GetXmlDocument(msclr.pk* root)
+	internal unsafe static XmlDocument GetXmlDocument(msclr.auto_gcroot_XmlDocument* root)
 	{
-		return GetHandleXmlDocument((pm*)root);
+		return GetHandleXmlDocument((gcroot_XmlDocument*)root);
 	}
 
-	internal unsafe static msclr.pk* AssignXmlDocument(msclr.pk* target, msclr.pk* _right)
+	internal unsafe static msclr.auto_gcroot_XmlDocument* AssignXmlDocument(msclr.auto_gcroot_XmlDocument* target, msclr.auto_gcroot_XmlDocument* _right)
 	{
-		XmlDocument t = GetHandleXmlDocument((pm*)_right);
-		SetHandleXmlDocument((pm*)_right, null);
+		XmlDocument t = GetHandleXmlDocument((gcroot_XmlDocument*)_right);
+		SetHandleXmlDocument((gcroot_XmlDocument*)_right, null);
 		ResetXmlDocument(target, t);
 		return target;
 	}
 
-	internal unsafe static msclr.pk* AssignXmlDocument(msclr.pk* target, XmlDocument _right)
+	internal unsafe static msclr.auto_gcroot_XmlDocument* AssignXmlDocument(msclr.auto_gcroot_XmlDocument* target, XmlDocument _right)
 	{
 		ResetXmlDocument(target, _right);
 		return target;
 	}
 
 	[SpecialName]
-	internal unsafe static msclr.pk* ConstructXmlDocument(msclr.pk* target, msclr.pk* _right)
+	internal unsafe static msclr.auto_gcroot_XmlDocument* ConstructXmlDocument(msclr.auto_gcroot_XmlDocument* target, msclr.auto_gcroot_XmlDocument* _right)
 	{
-		XmlDocument t = GetHandleXmlDocument((pm*)_right);
-		SetHandleXmlDocument((pm*)_right, null);
+		XmlDocument t = GetHandleXmlDocument((gcroot_XmlDocument*)_right);
+		SetHandleXmlDocument((gcroot_XmlDocument*)_right, null);
 		*(int*)target = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return target;
 	}
 
-	internal unsafe static msclr.pk* ConstructXmlDocument(msclr.pk* target, XmlDocument _ptr)
+	internal unsafe static msclr.auto_gcroot_XmlDocument* ConstructXmlDocument(msclr.auto_gcroot_XmlDocument* target, XmlDocument _ptr)
 	{
 		*(int*)target = ((IntPtr)GCHandle.Alloc(_ptr)).ToInt32();
 		return target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string GetHandleString(pl* root)
+	internal unsafe static string GetHandleString(gcroot_String* root)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		return (string)gCHandle.Target;
@@ -649,7 +649,7 @@ internal static partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeStringHandle(pl* root)
+	internal unsafe static void FreeStringHandle(gcroot_String* root)
 	{
 		// Freeing zeroes the slot so that a later read sees IntPtr.Zero instead of a released
 		// handle.
@@ -658,41 +658,41 @@ internal static partial class Module1
 		*(int*)root = 0;
 	}
 
-	internal unsafe static pl* AllocStringHandle(pl* root, string t)
+	internal unsafe static gcroot_String* AllocStringHandle(gcroot_String* root, string t)
 	{
 		*(int*)root = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return root;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool HasString(msclr.pj* root)
+	internal unsafe static bool HasString(msclr.auto_gcroot_String* root)
 	{
-		return GetHandleString((pl*)root) != null;
+		return GetHandleString((gcroot_String*)root) != null;
 	}
 
-	internal unsafe static string ReleaseString(msclr.pj* root)
+	internal unsafe static string ReleaseString(msclr.auto_gcroot_String* root)
 	{
-		string result = GetHandleString((pl*)root);
-		SetHandleString((pl*)root, null);
+		string result = GetHandleString((gcroot_String*)root);
+		SetHandleString((gcroot_String*)root, null);
 		return result;
 	}
 
-	internal unsafe static msclr.pj* SetString(msclr.pj* target, msclr.pj* _right)
+	internal unsafe static msclr.auto_gcroot_String* SetString(msclr.auto_gcroot_String* target, msclr.auto_gcroot_String* _right)
 	{
-		string t = GetHandleString((pl*)_right);
-		SetHandleString((pl*)_right, null);
+		string t = GetHandleString((gcroot_String*)_right);
+		SetHandleString((gcroot_String*)_right, null);
 		ResetString(target, t);
 		return target;
 	}
 
-	internal unsafe static msclr.pj* SetString(msclr.pj* target, string _right)
+	internal unsafe static msclr.auto_gcroot_String* SetString(msclr.auto_gcroot_String* target, string _right)
 	{
 		ResetString(target, _right);
 		return target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static XmlDocument GetHandleXmlDocument(pm* root)
+	internal unsafe static XmlDocument GetHandleXmlDocument(gcroot_XmlDocument* root)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		return (XmlDocument)gCHandle.Target;
@@ -700,41 +700,41 @@ internal static partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeXmlDocumentHandle(pm* root)
+	internal unsafe static void FreeXmlDocumentHandle(gcroot_XmlDocument* root)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		gCHandle.Free();
 		*(int*)root = 0;
 	}
 
-	internal unsafe static pm* AllocXmlDocumentHandle(pm* root, XmlDocument t)
+	internal unsafe static gcroot_XmlDocument* AllocXmlDocumentHandle(gcroot_XmlDocument* root, XmlDocument t)
 	{
 		*(int*)root = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return root;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool HasXmlDocument(msclr.pk* root)
+	internal unsafe static bool HasXmlDocument(msclr.auto_gcroot_XmlDocument* root)
 	{
-		return GetHandleXmlDocument((pm*)root) != null;
+		return GetHandleXmlDocument((gcroot_XmlDocument*)root) != null;
 	}
 
-	internal unsafe static XmlDocument ReleaseXmlDocument(msclr.pk* root)
+	internal unsafe static XmlDocument ReleaseXmlDocument(msclr.auto_gcroot_XmlDocument* root)
 	{
-		XmlDocument result = GetHandleXmlDocument((pm*)root);
-		SetHandleXmlDocument((pm*)root, null);
+		XmlDocument result = GetHandleXmlDocument((gcroot_XmlDocument*)root);
+		SetHandleXmlDocument((gcroot_XmlDocument*)root, null);
 		return result;
 	}
 
-	internal unsafe static msclr.pk* SetXmlDocument(msclr.pk* target, msclr.pk* _right)
+	internal unsafe static msclr.auto_gcroot_XmlDocument* SetXmlDocument(msclr.auto_gcroot_XmlDocument* target, msclr.auto_gcroot_XmlDocument* _right)
 	{
-		XmlDocument t = GetHandleXmlDocument((pm*)_right);
-		SetHandleXmlDocument((pm*)_right, null);
+		XmlDocument t = GetHandleXmlDocument((gcroot_XmlDocument*)_right);
+		SetHandleXmlDocument((gcroot_XmlDocument*)_right, null);
 		ResetXmlDocument(target, t);
 		return target;
 	}
 
-	internal unsafe static msclr.pk* SetXmlDocument(msclr.pk* target, XmlDocument _right)
+	internal unsafe static msclr.auto_gcroot_XmlDocument* SetXmlDocument(msclr.auto_gcroot_XmlDocument* target, XmlDocument _right)
 	{
 		ResetXmlDocument(target, _right);
 		return target;
@@ -742,7 +742,7 @@ internal static partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static pl* SetHandleString(pl* root, string t)
+	internal unsafe static gcroot_String* SetHandleString(gcroot_String* root, string t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		gCHandle.Target = t;
@@ -752,17 +752,17 @@ internal static partial class Module1
 	/// <summary>
 	/// The string is only reassigned when it differs from the held one. Strings are never disposed.
 	/// </summary>
-	internal unsafe static void ResetString(msclr.pj* root, string _new_ptr)
+	internal unsafe static void ResetString(msclr.auto_gcroot_String* root, string _new_ptr)
 	{
-		if (GetHandleString((pl*)root) != _new_ptr)
+		if (GetHandleString((gcroot_String*)root) != _new_ptr)
 		{
-			SetHandleString((pl*)root, _new_ptr);
+			SetHandleString((gcroot_String*)root, _new_ptr);
 		}
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static pm* SetHandleXmlDocument(pm* root, XmlDocument t)
+	internal unsafe static gcroot_XmlDocument* SetHandleXmlDocument(gcroot_XmlDocument* root, XmlDocument t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		gCHandle.Target = t;
@@ -773,16 +773,16 @@ internal static partial class Module1
 	/// The old document is disposed only when it differs from the new one, so assigning the same
 	/// document twice never disposes the live instance.
 	/// </summary>
-	internal unsafe static void ResetXmlDocument(msclr.pk* root, XmlDocument _new_ptr)
+	internal unsafe static void ResetXmlDocument(msclr.auto_gcroot_XmlDocument* root, XmlDocument _new_ptr)
 	{
-		if (GetHandleXmlDocument((pm*)root) != _new_ptr)
+		if (GetHandleXmlDocument((gcroot_XmlDocument*)root) != _new_ptr)
 		{
-			if (GetHandleXmlDocument((pm*)root) != null)
+			if (GetHandleXmlDocument((gcroot_XmlDocument*)root) != null)
 			{
-				IDisposable disposable = GetHandleXmlDocument((pm*)root) as IDisposable;
+				IDisposable disposable = GetHandleXmlDocument((gcroot_XmlDocument*)root) as IDisposable;
 				disposable?.Dispose();
 			}
-			SetHandleXmlDocument((pm*)root, _new_ptr);
+			SetHandleXmlDocument((gcroot_XmlDocument*)root, _new_ptr);
 		}
 	}
 
@@ -820,15 +820,15 @@ internal static partial class Module1
 	{
 	}
 
-	internal unsafe static std.rr* ConstructVectorIterator(std.rr* iterator)
+	internal unsafe static std._Vector_iterator* ConstructVectorIterator(std._Vector_iterator* iterator)
 	{
-		ConstructVectorConstIterator((std.rs*)iterator);
+		ConstructVectorConstIterator((std._Vector_const_iterator*)iterator);
 		return iterator;
 	}
 
-	internal unsafe static void DestroyVectorIterator(std.rr* iterator)
+	internal unsafe static void DestroyVectorIterator(std._Vector_iterator* iterator)
 	{
-		DestroyVectorConstIterator((std.rs*)iterator);
+		DestroyVectorConstIterator((std._Vector_const_iterator*)iterator);
 	}
 
 	/// <summary>
@@ -865,7 +865,7 @@ internal static partial class Module1
 			graphics.FillRectangle(Brushes.White, 0, 0, paramw, paramh);
 			// Offset 6432 holds the GCHandle of the managed page object that every bridge method
 			// below forwards to.
-			GetHandleManageObject((ry*)((byte*)objet + 6432)).DrawThumbnail(graphics, paramw, paramh);
+			GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).DrawThumbnail(graphics, paramw, paramh);
 			void* ptr = bitmap.GetHbitmap().ToPointer();
 			graphics.Dispose();
 			bitmap.Dispose();
@@ -885,7 +885,7 @@ internal static partial class Module1
 		kernFileIO.hfile = fp;
 		KernFileIO.KernFileIO kernFileIO2 = new KernFileIO.KernFileIO();
 		kernFileIO2.hfile = fpjs;
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).ExportDHTMLOtherScriptPre(kernFileIO, *objcount, kernFileIO2);
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ExportDHTMLOtherScriptPre(kernFileIO, *objcount, kernFileIO2);
 		return 1;
 	}
 
@@ -895,7 +895,7 @@ internal static partial class Module1
 		kernFileIO.hfile = fp;
 		KernFileIO.KernFileIO kernFileIO2 = new KernFileIO.KernFileIO();
 		kernFileIO2.hfile = fpjs;
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).ExportDHTMLOtherScriptNext(kernFileIO, *objcount, kernFileIO2);
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ExportDHTMLOtherScriptNext(kernFileIO, *objcount, kernFileIO2);
 		return 1;
 	}
 
@@ -930,7 +930,7 @@ internal static partial class Module1
 			DeleteObject((void*)num);
 		}
 		*(int*)((byte*)objet + 6596) = 0;
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).ReGenerate();
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ReGenerate();
 	}
 
 	/// <summary>
@@ -940,8 +940,8 @@ internal static partial class Module1
 	internal unsafe static OBJET* CopyObjet(OBJET_WRP_MANAGE* objet, OBJET* source)
 	{
 		AssignObjet((OBJET*)objet, source);
-		CLMManageObject cLMManageObject = GetHandleManageObject((ry*)((byte*)source + 6432));
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).CopyFrom(cLMManageObject);
+		CLMManageObject cLMManageObject = GetHandleManageObject((gcroot_CLMManageObject*)((byte*)source + 6432));
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).CopyFrom(cLMManageObject);
 		return (OBJET*)objet;
 	}
 
@@ -952,18 +952,18 @@ internal static partial class Module1
 	internal unsafe static void OnObjetSelected(OBJET_WRP_MANAGE* objet)
 	{
 		SelectObjet((OBJET*)objet);
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).Selected();
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).Selected();
 	}
 
 	internal unsafe static void OnObjetUnselected(OBJET_WRP_MANAGE* objet)
 	{
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).UnSelected();
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).UnSelected();
 		UnselectObjet((OBJET*)objet);
 	}
 
 	internal unsafe static void OnObjetParentChanged(OBJET_WRP_MANAGE* objet)
 	{
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).OnParentChanged();
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).OnParentChanged();
 	}
 
 	/// <summary>
@@ -971,7 +971,7 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static int PreSaveObjet(OBJET_WRP_MANAGE* objet)
 	{
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).PreSave();
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).PreSave();
 		return 0;
 	}
 
@@ -979,7 +979,7 @@ internal static partial class Module1
 	internal unsafe static bool ObjetWantsLink(OBJET_WRP_MANAGE* objet)
 	{
 		// Any positive WantLink result counts as wanting a link. Zero or negative counts as not.
-		return GetHandleManageObject((ry*)((byte*)objet + 6432)).WantLink() > 0;
+		return GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).WantLink() > 0;
 	}
 
 	/// <summary>
@@ -988,42 +988,42 @@ internal static partial class Module1
 	internal unsafe static void ScrollObjetView(OBJET_WRP_MANAGE* objet, int x, int y)
 	{
 		ScrollObjet((OBJET*)objet, x, y);
-		GetHandleManageObject((ry*)((byte*)objet + 6432)).ViewScrollNotify(x, y);
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ViewScrollNotify(x, y);
 	}
 
-	internal unsafe static CLMManageObject GetManageObject(msclr.rt* root)
+	internal unsafe static CLMManageObject GetManageObject(msclr.auto_gcroot_CLMManageObject* root)
 	{
-		return GetHandleManageObject((ry*)root);
+		return GetHandleManageObject((gcroot_CLMManageObject*)root);
 	}
 
-	internal unsafe static CLMManageObject GetManageObjectConst(msclr.rt* root)
+	internal unsafe static CLMManageObject GetManageObjectConst(msclr.auto_gcroot_CLMManageObject* root)
 	{
-		return GetHandleManageObject((ry*)root);
+		return GetHandleManageObject((gcroot_CLMManageObject*)root);
 	}
 
-	internal unsafe static msclr.rt* AssignManageObject(msclr.rt* root, CLMManageObject _right)
+	internal unsafe static msclr.auto_gcroot_CLMManageObject* AssignManageObject(msclr.auto_gcroot_CLMManageObject* root, CLMManageObject _right)
 	{
 		ResetManageObject(root, _right);
 		return root;
 	}
 
-	internal unsafe static msclr.rt* ConstructManageObject(msclr.rt* root, CLMManageObject _ptr)
+	internal unsafe static msclr.auto_gcroot_CLMManageObject* ConstructManageObject(msclr.auto_gcroot_CLMManageObject* root, CLMManageObject _ptr)
 	{
 		*(int*)root = ((IntPtr)GCHandle.Alloc(_ptr)).ToInt32();
 		return root;
 	}
 
-	internal unsafe static void DestroyStringStorage(std.ju* value)
+	internal unsafe static void DestroyStringStorage(std._String_compressed_pair* value)
 	{
-		DestroyStringBuffer((std.jy._Bxty*)value);
+		DestroyStringBuffer((std._String_val._Bxty*)value);
 	}
 
-	internal unsafe static void DestroyStringHolder(std.jy* _Al)
+	internal unsafe static void DestroyStringHolder(std._String_val* _Al)
 	{
-		DestroyStringBuffer((std.jy._Bxty*)_Al);
+		DestroyStringBuffer((std._String_val._Bxty*)_Al);
 	}
 
-	internal unsafe static std.ru* ConstructProxyAllocator(std.ru* allocator, std.rv* value)
+	internal unsafe static std.allocator_Container_proxy* ConstructProxyAllocator(std.allocator_Container_proxy* allocator, std.allocator_OBJET_ptr* value)
 	{
 		return allocator;
 	}
@@ -1038,14 +1038,14 @@ internal static partial class Module1
 		return result;
 	}
 
-	internal unsafe static void DeallocateProxy(std.ru* _Al, std._Container_proxy* _Ptr)
+	internal unsafe static void DeallocateProxy(std.allocator_Container_proxy* _Al, std._Container_proxy* _Ptr)
 	{
 		delete((void*)_Ptr, 8u);
 	}
 
-	internal unsafe static std.rw* ConstructVectorPair(std.rw* pair, std._Zero_then_variadic_args_t tag)
+	internal unsafe static std._Vector_compressed_pair* ConstructVectorPair(std._Vector_compressed_pair* pair, std._Zero_then_variadic_args_t tag)
 	{
-		ConstructVectorValue((std.rx*)pair);
+		ConstructVectorValue((std._Vector_val*)pair);
 		return pair;
 	}
 
@@ -1053,7 +1053,7 @@ internal static partial class Module1
 	/// The proxy and its container point at each other. The proxy's second field starts at 0 so
 	/// that no iterators are registered.
 	/// </summary>
-	internal unsafe static void AllocateContainerProxy(std._Container_base12* container, std.ru* _Al)
+	internal unsafe static void AllocateContainerProxy(std._Container_base12* container, std.allocator_Container_proxy* _Al)
 	{
 		std._Container_proxy* ptr = AllocateProxies(_Al, 1u);
 		*(int*)ptr = (int)container;
@@ -1063,7 +1063,7 @@ internal static partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static CLMManageObject GetHandleManageObject(ry* root)
+	internal unsafe static CLMManageObject GetHandleManageObject(gcroot_CLMManageObject* root)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		return (CLMManageObject)gCHandle.Target;
@@ -1071,38 +1071,38 @@ internal static partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeManageObjectHandle(ry* root)
+	internal unsafe static void FreeManageObjectHandle(gcroot_CLMManageObject* root)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
 		gCHandle.Free();
 		*(int*)root = 0;
 	}
 
-	internal unsafe static ry* AllocManageObjectHandle(ry* root, CLMManageObject t)
+	internal unsafe static gcroot_CLMManageObject* AllocManageObjectHandle(gcroot_CLMManageObject* root, CLMManageObject t)
 	{
 		*(int*)root = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return root;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool HasManageObject(msclr.rt* root)
+	internal unsafe static bool HasManageObject(msclr.auto_gcroot_CLMManageObject* root)
 	{
-		return GetHandleManageObject((ry*)root) != null;
+		return GetHandleManageObject((gcroot_CLMManageObject*)root) != null;
 	}
 
-	internal unsafe static msclr.rt* SetManageObject(msclr.rt* root, CLMManageObject _right)
+	internal unsafe static msclr.auto_gcroot_CLMManageObject* SetManageObject(msclr.auto_gcroot_CLMManageObject* root, CLMManageObject _right)
 	{
 		ResetManageObject(root, _right);
 		return root;
 	}
 
 	[SpecialName]
-	internal unsafe static std.kb* CopyAllocator(std.kb* allocator, std.kb* other)
+	internal unsafe static std.allocator_char* CopyAllocator(std.allocator_char* allocator, std.allocator_char* other)
 	{
 		return allocator;
 	}
 
-	internal unsafe static void ReleaseProxy(std.ru* _Al, std._Container_proxy* _Ptr)
+	internal unsafe static void ReleaseProxy(std.allocator_Container_proxy* _Al, std._Container_proxy* _Ptr)
 	{
 		delete((void*)_Ptr, 8u);
 	}
@@ -1118,20 +1118,20 @@ internal static partial class Module1
 		*(int*)((byte*)_Obj + 4) = 0;
 	}
 
-	internal unsafe static void DestroyObjetPointer(std.rv* value, OBJET** _Ptr)
+	internal unsafe static void DestroyObjetPointer(std.allocator_OBJET_ptr* value, OBJET** _Ptr)
 	{
 	}
 
-	internal unsafe static std.rv* GetVectorValue(std.rw* pair)
+	internal unsafe static std.allocator_OBJET_ptr* GetVectorValue(std._Vector_compressed_pair* pair)
 	{
-		return (std.rv*)pair;
+		return (std.allocator_OBJET_ptr*)pair;
 	}
 
 	/// <summary>
 	/// Each proxy takes 8 bytes. Counts above 536870911 are rejected because 536870912 * 8 would
 	/// overflow 32 bits.
 	/// </summary>
-	internal unsafe static std._Container_proxy* AllocateProxies(std.ru* allocator, uint _Count)
+	internal unsafe static std._Container_proxy* AllocateProxies(std.allocator_Container_proxy* allocator, uint _Count)
 	{
 		if (_Count > 536870911u)
 		{
@@ -1154,7 +1154,7 @@ internal static partial class Module1
 		return (std._Container_proxy*)result;
 	}
 
-	internal unsafe static std.rv* AddressOfVectorValue(std.rv* value)
+	internal unsafe static std.allocator_OBJET_ptr* AddressOfVectorValue(std.allocator_OBJET_ptr* value)
 	{
 		return value;
 	}
@@ -1163,16 +1163,16 @@ internal static partial class Module1
 	/// The replaced object is disposed if it implements IDisposable, but only when the new object
 	/// is a different instance, so setting the same object again is harmless.
 	/// </summary>
-	internal unsafe static void ResetManageObject(msclr.rt* root, CLMManageObject _new_ptr)
+	internal unsafe static void ResetManageObject(msclr.auto_gcroot_CLMManageObject* root, CLMManageObject _new_ptr)
 	{
-		if (GetHandleManageObject((ry*)root) != _new_ptr)
+		if (GetHandleManageObject((gcroot_CLMManageObject*)root) != _new_ptr)
 		{
-			if (GetHandleManageObject((ry*)root) != null)
+			if (GetHandleManageObject((gcroot_CLMManageObject*)root) != null)
 			{
-				IDisposable disposable = GetHandleManageObject((ry*)root) as IDisposable;
+				IDisposable disposable = GetHandleManageObject((gcroot_CLMManageObject*)root) as IDisposable;
 				disposable?.Dispose();
 			}
-			SetHandleManageObject((ry*)root, _new_ptr);
+			SetHandleManageObject((gcroot_CLMManageObject*)root, _new_ptr);
 		}
 	}
 
@@ -1197,7 +1197,7 @@ internal static partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void ConstructObjetPointer(std.rv* value, OBJET** _Ptr, OBJET** source)
+	internal unsafe static void ConstructObjetPointer(std.allocator_OBJET_ptr* value, OBJET** _Ptr, OBJET** source)
 	{
 		*(int*)_Ptr = *(int*)source;
 	}

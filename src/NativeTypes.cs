@@ -9,23 +9,23 @@ namespace std
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Fake_allocator { }
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Fake_proxy_ptr_impl { }
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Zero_then_variadic_args_t { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct kb { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ru { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct rv { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_char { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_Container_proxy { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_OBJET_ptr { }
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Container_base12 { }
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Container_proxy { }
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Iterator_base12 { }
 	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 8)] internal struct exception_ptr { }
 	// Iterator base, then the element pointer.
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 12)] internal struct rr { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 12)] internal struct rs { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Vector_iterator { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _Vector_const_iterator { }
 	// Container base, then first, last and end.
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 16)] internal struct rw { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 16)] internal struct rx { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Vector_compressed_pair { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Vector_val { }
 	// A 16-byte buffer, the size at 16 and the capacity at 20.
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 24)] internal struct hr { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ju { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 24)] internal struct jy
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 24)] internal struct basic_string_char { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 24)] internal struct _String_compressed_pair { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 24)] internal struct _String_val
 	{
 		[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Bxty { }
 	}
@@ -40,14 +40,14 @@ namespace ac { [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 1)] i
 // Managed-handle holders: a GCHandle each.
 namespace msclr
 {
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct pj { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct pk { }
-	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rt { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct auto_gcroot_String { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct auto_gcroot_XmlDocument { }
+	[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct auto_gcroot_CLMManageObject { }
 }
 
-[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct pl { }
-[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct pm { }
-[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ry { }
+[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_String { }
+[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_XmlDocument { }
+[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_CLMManageObject { }
 [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HWND__ { }
 [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HDC__ { }
 [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 4)] internal struct HBITMAP__ { }

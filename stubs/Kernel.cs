@@ -77,7 +77,7 @@ internal static partial class Module1
 		using (Graphics graphics = GraphicsOfDC(hdc))
 		{
 			graphics.TranslateTransform(x, y);
-			GetHandleManageObject((ry*)((byte*)objet + 6432)).DrawThumbnail(graphics, w, h);
+			GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).DrawThumbnail(graphics, w, h);
 		}
 	}
 }

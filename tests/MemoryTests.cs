@@ -71,10 +71,10 @@ public unsafe class MemoryTests
 		Module1.AssignIteratorBase((std._Iterator_base12*)iterator, (std._Iterator_base12*)source);
 		Assert.Equal(13, iterator[0]);
 		int* vector = stackalloc int[] { 1, 2, 3, 4 };
-		Module1.ConstructVectorIterator((std.rr*)vector);
-		Module1.DestroyVectorIterator((std.rr*)vector);
+		Module1.ConstructVectorIterator((std._Vector_iterator*)vector);
+		Module1.DestroyVectorIterator((std._Vector_iterator*)vector);
 		Assert.Equal(new[] { 0, 0, 0, 4 }, new[] { vector[0], vector[1], vector[2], vector[3] });
-		Module1.ConstructVectorPair((std.rw*)vector, default(std._Zero_then_variadic_args_t));
+		Module1.ConstructVectorPair((std._Vector_compressed_pair*)vector, default(std._Zero_then_variadic_args_t));
 		Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { vector[0], vector[1], vector[2], vector[3] });
 		Module1.ConstructContainerBase((std._Container_base12*)&container);
 		Assert.Equal(0, container);
@@ -85,9 +85,9 @@ public unsafe class MemoryTests
 	{
 		int* value = stackalloc int[6];
 		value[5] = 15;
-		Assert.False(Module1.IsLargeString((std.jy*)value));
+		Assert.False(Module1.IsLargeString((std._String_val*)value));
 		value[5] = 16;
-		Assert.True(Module1.IsLargeString((std.jy*)value));
+		Assert.True(Module1.IsLargeString((std._String_val*)value));
 		long source = 0x0102030405060708, target = -1;
 		Module1.ConstructExceptionPtr((std.exception_ptr*)&target, (std.exception_ptr*)&source);
 		Assert.Equal(source, target);
@@ -99,60 +99,60 @@ public unsafe class MemoryTests
 	public void HoldersKeepTheirObjects()
 	{
 		int text, document, page;
-		Module1.ConstructString((msclr.pj*)&text, "a");
-		Assert.True(Module1.HasString((msclr.pj*)&text));
-		Module1.SetString((msclr.pj*)&text, "b");
-		Assert.Equal("b", Module1.ReleaseString((msclr.pj*)&text));
-		Assert.Null(Module1.GetStringValue((msclr.pj*)&text));
-		Module1.FreeStringHandle((pl*)&text);
+		Module1.ConstructString((msclr.auto_gcroot_String*)&text, "a");
+		Assert.True(Module1.HasString((msclr.auto_gcroot_String*)&text));
+		Module1.SetString((msclr.auto_gcroot_String*)&text, "b");
+		Assert.Equal("b", Module1.ReleaseString((msclr.auto_gcroot_String*)&text));
+		Assert.Null(Module1.GetStringValue((msclr.auto_gcroot_String*)&text));
+		Module1.FreeStringHandle((gcroot_String*)&text);
 		Assert.Equal(0, text);
 		XmlDocument xml = new XmlDocument();
-		Module1.ConstructXmlDocument((msclr.pk*)&document, (XmlDocument)null);
-		Module1.AssignXmlDocument((msclr.pk*)&document, xml);
-		Assert.Same(xml, Module1.GetXmlDocument((msclr.pk*)&document));
-		Assert.Same(xml, Module1.ReleaseXmlDocument((msclr.pk*)&document));
-		Assert.False(Module1.HasXmlDocument((msclr.pk*)&document));
-		Module1.FreeXmlDocumentHandle((pm*)&document);
+		Module1.ConstructXmlDocument((msclr.auto_gcroot_XmlDocument*)&document, (XmlDocument)null);
+		Module1.AssignXmlDocument((msclr.auto_gcroot_XmlDocument*)&document, xml);
+		Assert.Same(xml, Module1.GetXmlDocument((msclr.auto_gcroot_XmlDocument*)&document));
+		Assert.Same(xml, Module1.ReleaseXmlDocument((msclr.auto_gcroot_XmlDocument*)&document));
+		Assert.False(Module1.HasXmlDocument((msclr.auto_gcroot_XmlDocument*)&document));
+		Module1.FreeXmlDocumentHandle((gcroot_XmlDocument*)&document);
 		TestPage first = new TestPage();
-		Module1.ConstructManageObject((msclr.rt*)&page, first);
-		Assert.Same(first, Module1.GetManageObject((msclr.rt*)&page));
-		Module1.AllocManageObjectHandle((ry*)&document, first);
-		Assert.Same(first, Module1.GetHandleManageObject((ry*)&document));
-		Module1.FreeManageObjectHandle((ry*)&document);
-		Module1.FreeManageObjectHandle((ry*)&page);
+		Module1.ConstructManageObject((msclr.auto_gcroot_CLMManageObject*)&page, first);
+		Assert.Same(first, Module1.GetManageObject((msclr.auto_gcroot_CLMManageObject*)&page));
+		Module1.AllocManageObjectHandle((gcroot_CLMManageObject*)&document, first);
+		Assert.Same(first, Module1.GetHandleManageObject((gcroot_CLMManageObject*)&document));
+		Module1.FreeManageObjectHandle((gcroot_CLMManageObject*)&document);
+		Module1.FreeManageObjectHandle((gcroot_CLMManageObject*)&page);
 	}
 
 	[Fact]
 	public void HolderAssignmentMovesAndResetDisposesOnlyAnother()
 	{
 		int* strings = stackalloc int[2];
-		Module1.ConstructString((msclr.pj*)strings, "old");
-		Module1.ConstructString((msclr.pj*)(strings + 1), "moved");
-		Module1.AssignString((msclr.pj*)strings, (msclr.pj*)(strings + 1));
-		Assert.Equal("moved", Module1.GetStringValue((msclr.pj*)strings));
-		Assert.False(Module1.HasString((msclr.pj*)(strings + 1)));
+		Module1.ConstructString((msclr.auto_gcroot_String*)strings, "old");
+		Module1.ConstructString((msclr.auto_gcroot_String*)(strings + 1), "moved");
+		Module1.AssignString((msclr.auto_gcroot_String*)strings, (msclr.auto_gcroot_String*)(strings + 1));
+		Assert.Equal("moved", Module1.GetStringValue((msclr.auto_gcroot_String*)strings));
+		Assert.False(Module1.HasString((msclr.auto_gcroot_String*)(strings + 1)));
 		int* pair = stackalloc int[4];
 		XmlDocument xml = new XmlDocument();
-		Module1.ConstructXmlDocument((msclr.pk*)pair, (XmlDocument)null);
-		Module1.ConstructString((msclr.pj*)(pair + 1), "old");
-		Module1.ConstructXmlDocument((msclr.pk*)(pair + 2), xml);
-		Module1.ConstructString((msclr.pj*)(pair + 3), "name");
+		Module1.ConstructXmlDocument((msclr.auto_gcroot_XmlDocument*)pair, (XmlDocument)null);
+		Module1.ConstructString((msclr.auto_gcroot_String*)(pair + 1), "old");
+		Module1.ConstructXmlDocument((msclr.auto_gcroot_XmlDocument*)(pair + 2), xml);
+		Module1.ConstructString((msclr.auto_gcroot_String*)(pair + 3), "name");
 		Module1.AssignXmlHolder((LMXML*)pair, (LMXML*)(pair + 2));
-		Assert.Same(xml, Module1.GetXmlDocument((msclr.pk*)pair));
-		Assert.Equal("name", Module1.GetStringValue((msclr.pj*)(pair + 1)));
-		Assert.False(Module1.HasXmlDocument((msclr.pk*)(pair + 2)));
-		Assert.False(Module1.HasString((msclr.pj*)(pair + 3)));
+		Assert.Same(xml, Module1.GetXmlDocument((msclr.auto_gcroot_XmlDocument*)pair));
+		Assert.Equal("name", Module1.GetStringValue((msclr.auto_gcroot_String*)(pair + 1)));
+		Assert.False(Module1.HasXmlDocument((msclr.auto_gcroot_XmlDocument*)(pair + 2)));
+		Assert.False(Module1.HasString((msclr.auto_gcroot_String*)(pair + 3)));
 		TestPage first = new TestPage(), second = new TestPage();
 		int page;
-		Module1.ConstructManageObject((msclr.rt*)&page, first);
-		Module1.SetManageObject((msclr.rt*)&page, first);
+		Module1.ConstructManageObject((msclr.auto_gcroot_CLMManageObject*)&page, first);
+		Module1.SetManageObject((msclr.auto_gcroot_CLMManageObject*)&page, first);
 		Assert.Empty(first.Events);
-		Module1.AssignManageObject((msclr.rt*)&page, second);
+		Module1.AssignManageObject((msclr.auto_gcroot_CLMManageObject*)&page, second);
 		Assert.Equal(new[] { "Dispose" }, first.Events);
-		Assert.Same(second, Module1.GetManageObjectConst((msclr.rt*)&page));
-		Module1.ResetManageObject((msclr.rt*)&page, null);
+		Assert.Same(second, Module1.GetManageObjectConst((msclr.auto_gcroot_CLMManageObject*)&page));
+		Module1.ResetManageObject((msclr.auto_gcroot_CLMManageObject*)&page, null);
 		Assert.Equal(new[] { "Dispose" }, second.Events);
-		Assert.False(Module1.HasManageObject((msclr.rt*)&page));
+		Assert.False(Module1.HasManageObject((msclr.auto_gcroot_CLMManageObject*)&page));
 	}
 
 	[Fact]

@@ -29,7 +29,7 @@ internal unsafe class TestPage : CLMManageObject, IDisposable
 		{
 			((byte*)Native)[i] = 0;
 		}
-		Module1.ConstructManageObject((msclr.rt*)((byte*)Native + 6432), this);
+		Module1.ConstructManageObject((msclr.auto_gcroot_CLMManageObject*)((byte*)Native + 6432), this);
 		return Native;
 	}
 
