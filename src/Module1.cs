@@ -1023,7 +1023,7 @@ internal static partial class Module1
 		DestroyStringBuffer((std._String_val._Bxty*)_Al);
 	}
 
-	internal unsafe static std.allocator_Container_proxy* ConstructProxyAllocator(std.allocator_Container_proxy* allocator, std.allocator_OBJET_ptr* value)
+	internal unsafe static std.allocator_Container_proxy* ConstructProxyAllocator(std.allocator_Container_proxy* allocator, std.allocator_OBJET_ptr* other)
 	{
 		return allocator;
 	}
@@ -1118,11 +1118,11 @@ internal static partial class Module1
 		*(int*)((byte*)_Obj + 4) = 0;
 	}
 
-	internal unsafe static void DestroyObjetPointer(std.allocator_OBJET_ptr* value, OBJET** _Ptr)
+	internal unsafe static void DestroyObjetPointer(std.allocator_OBJET_ptr* allocator, OBJET** _Ptr)
 	{
 	}
 
-	internal unsafe static std.allocator_OBJET_ptr* GetVectorValue(std._Vector_compressed_pair* pair)
+	internal unsafe static std.allocator_OBJET_ptr* GetVectorAllocator(std._Vector_compressed_pair* pair)
 	{
 		return (std.allocator_OBJET_ptr*)pair;
 	}
@@ -1154,9 +1154,9 @@ internal static partial class Module1
 		return (std._Container_proxy*)result;
 	}
 
-	internal unsafe static std.allocator_OBJET_ptr* AddressOfVectorValue(std.allocator_OBJET_ptr* value)
+	internal unsafe static std.allocator_OBJET_ptr* AddressOfVectorAllocator(std.allocator_OBJET_ptr* allocator)
 	{
-		return value;
+		return allocator;
 	}
 
 	/// <summary>
@@ -1197,7 +1197,7 @@ internal static partial class Module1
 		return _Arg;
 	}
 
-	internal unsafe static void ConstructObjetPointer(std.allocator_OBJET_ptr* value, OBJET** _Ptr, OBJET** source)
+	internal unsafe static void ConstructObjetPointer(std.allocator_OBJET_ptr* allocator, OBJET** _Ptr, OBJET** source)
 	{
 		*(int*)_Ptr = *(int*)source;
 	}
