@@ -93,7 +93,7 @@ internal static partial class Module1
 
 	internal unsafe static void DestroyExceptionPtr(std.exception_ptr* ptr)
 	{
-		__ExceptionPtrDestroy((void*)ptr);
+		__ExceptionPtrDestroy(ptr);
 	}
 
 	[SpecialName]
@@ -101,7 +101,7 @@ internal static partial class Module1
 	{
 		*(int*)target = 0;
 		*(int*)((byte*)target + 4) = 0;
-		__ExceptionPtrCopy((void*)target, (void*)_Rhs);
+		__ExceptionPtrCopy(target, _Rhs);
 		return target;
 	}
 
@@ -203,10 +203,9 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static sbyte* AllocateForCapacity(std.allocator_char* _Al, uint* _Capacity)
 	{
-		*(int*)_Capacity = *(int*)_Capacity + 1;
-		uint num = (uint)(*(int*)_Capacity);
-		sbyte* result = AllocateChars(_Al, num);
-		*(int*)_Capacity = *(int*)_Capacity - 1;
+		*_Capacity += 1;
+		sbyte* result = AllocateChars(_Al, *_Capacity);
+		*_Capacity -= 1;
 		return result;
 	}
 
@@ -279,7 +278,7 @@ internal static partial class Module1
 
 	internal unsafe static uint GetMaxStringSize(std.basic_string_char* container)
 	{
-		return 2147483647u;
+		return int.MaxValue;
 	}
 
 	internal unsafe static void AssignChar(sbyte* _Left, sbyte* _Right)
@@ -289,7 +288,7 @@ internal static partial class Module1
 
 	internal unsafe static sbyte* AllocateCharsFor(std.allocator_char* _Al, uint* _Count)
 	{
-		return AllocateChars(_Al, (uint)(*(int*)_Count));
+		return AllocateChars(_Al, *_Count);
 	}
 
 	internal unsafe static sbyte** AddressOfCharPointer(sbyte** _Val)
@@ -313,7 +312,7 @@ internal static partial class Module1
 
 	internal static int GetMaxIntValue()
 	{
-		return 2147483647;
+		return int.MaxValue;
 	}
 
 	internal unsafe static uint GetAllocatorMaxSize(std.allocator_char* allocator)
@@ -551,7 +550,7 @@ internal static partial class Module1
 			// Comparing lengths first skips the case-insensitive comparison for names that cannot
 			// match. Only an exact case-insensitive match returns a frame; the first match in list
 			// order wins.
-			if (frameEnd - frameName == nameEnd - name && _wcsicmp(GetLMStringText((LMSTRING*)((byte*)GetBorderFrameAt(list, num) + 8)), name) == 0)
+			if (frameEnd - frameName == nameEnd - name && _wcsicmp(frameName, name) == 0)
 			{
 				return GetBorderFrameAt(list, num);
 			}
@@ -779,8 +778,7 @@ internal static partial class Module1
 		{
 			if (GetHandleXmlDocument((gcroot_XmlDocument*)root) != null)
 			{
-				IDisposable disposable = GetHandleXmlDocument((gcroot_XmlDocument*)root) as IDisposable;
-				disposable?.Dispose();
+				(GetHandleXmlDocument((gcroot_XmlDocument*)root) as IDisposable)?.Dispose();
 			}
 			SetHandleXmlDocument((gcroot_XmlDocument*)root, _new_ptr);
 		}
@@ -855,7 +853,7 @@ internal static partial class Module1
 		HBITMAP__* result;
 		if (num != 0)
 		{
-			result = (HBITMAP__*)(void*)num;
+			result = (HBITMAP__*)num;
 		}
 		else
 		{
@@ -908,14 +906,14 @@ internal static partial class Module1
 		Bitmap bitmap = new Bitmap(w, h);
 		HBITMAP__* ptr2 = (HBITMAP__*)bitmap.GetHbitmap().ToPointer();
 		bitmap.Dispose();
-		ptr2 = (HBITMAP__*)SelectObject(ptr, (void*)ptr2);
+		ptr2 = (HBITMAP__*)SelectObject(ptr, ptr2);
 		PrepareObjetDC((OBJET*)objet, ptr);
 		PrepareObjetDCAt((OBJET*)objet, ptr, 0, 0);
 		DrawObjet(objet, ptr, 0, 0, w, h, false);
 		// 13369376 is SRCCOPY (0x00CC0020), a straight copy of the memory DC into the target DC.
 		BitBlt(hdc, 0, 0, w, h, ptr, 0, 0, 13369376u);
-		ptr2 = (HBITMAP__*)SelectObject(ptr, (void*)ptr2);
-		DeleteObject((void*)ptr2);
+		ptr2 = (HBITMAP__*)SelectObject(ptr, ptr2);
+		DeleteObject(ptr2);
 		_DeleteDC(ptr);
 	}
 
@@ -1040,7 +1038,7 @@ internal static partial class Module1
 
 	internal unsafe static void DeallocateProxy(std.allocator_Container_proxy* _Al, std._Container_proxy* _Ptr)
 	{
-		delete((void*)_Ptr, 8u);
+		delete(_Ptr, 8u);
 	}
 
 	internal unsafe static std._Vector_compressed_pair* ConstructVectorPair(std._Vector_compressed_pair* pair, std._Zero_then_variadic_args_t tag)
@@ -1104,7 +1102,7 @@ internal static partial class Module1
 
 	internal unsafe static void ReleaseProxy(std.allocator_Container_proxy* _Al, std._Container_proxy* _Ptr)
 	{
-		delete((void*)_Ptr, 8u);
+		delete(_Ptr, 8u);
 	}
 
 	internal unsafe static std._Container_proxy* AddressOfProxy(std._Container_proxy* _Ptr)
@@ -1169,8 +1167,7 @@ internal static partial class Module1
 		{
 			if (GetHandleManageObject((gcroot_CLMManageObject*)root) != null)
 			{
-				IDisposable disposable = GetHandleManageObject((gcroot_CLMManageObject*)root) as IDisposable;
-				disposable?.Dispose();
+				(GetHandleManageObject((gcroot_CLMManageObject*)root) as IDisposable)?.Dispose();
 			}
 			SetHandleManageObject((gcroot_CLMManageObject*)root, _new_ptr);
 		}
