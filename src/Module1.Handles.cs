@@ -10,8 +10,8 @@ internal static partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static gcroot_CLMManageObject* SetHandleManageObject(gcroot_CLMManageObject* root, CLMManageObject t)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		gCHandle.Target = t;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		handle.Target = t;
 		return root;
 	}
 

@@ -375,22 +375,22 @@ internal static partial class Module1
 	{
 		// If adding 35 wraps past uint.MaxValue the sum is not larger than the request, so the
 		// size is rejected before any allocation.
-		uint num = _Bytes + 35u;
-		if (num <= _Bytes)
+		uint blockSize = _Bytes + 35u;
+		if (blockSize <= _Bytes)
 		{
 			_Throw_bad_array_new_length();
 		}
 		// Pointers are truncated to 32 bits here and throughout this file, so this code assumes a
 		// 32-bit process.
-		uint num2 = (uint)@new(num);
-		if (num2 == 0u)
+		uint block = (uint)@new(blockSize);
+		if (block == 0u)
 		{
 			_invoke_watson(null, null, null, 0u, 0u);
 		}
 		// Masking with 0xFFFFFFE0 clears the low five bits, so the returned pointer is always
 		// 32-byte aligned and lies between 4 and 35 bytes past the raw block.
-		void* result = (void*)((num2 + 35u) & 4294967264u);
-		*((int*)result - 1) = (int)num2;
+		void* result = (void*)((block + 35u) & 4294967264u);
+		*((int*)result - 1) = (int)block;
 		return result;
 	}
 
@@ -534,9 +534,9 @@ internal static partial class Module1
 		{
 			return null;
 		}
-		for (int num = 0; num < GetListCount((LIST*)list); num++)
+		for (int i = 0; i < GetListCount((LIST*)list); i++)
 		{
-			ushort* frameName = GetLMStringText((LMSTRING*)((byte*)GetBorderFrameAt(list, num) + 8));
+			ushort* frameName = GetLMStringText((LMSTRING*)((byte*)GetBorderFrameAt(list, i) + 8));
 			ushort* frameEnd = frameName;
 			while (*frameEnd != 0)
 			{
@@ -552,7 +552,7 @@ internal static partial class Module1
 			// order wins.
 			if (frameEnd - frameName == nameEnd - name && _wcsicmp(frameName, name) == 0)
 			{
-				return GetBorderFrameAt(list, num);
+				return GetBorderFrameAt(list, i);
 			}
 		}
 		return null;
@@ -642,8 +642,8 @@ internal static partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static string GetHandleString(gcroot_String* root)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		return (string)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		return (string)handle.Target;
 	}
 
 	[SecurityCritical]
@@ -652,8 +652,8 @@ internal static partial class Module1
 	{
 		// Freeing zeroes the slot so that a later read sees IntPtr.Zero instead of a released
 		// handle.
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		handle.Free();
 		*(int*)root = 0;
 	}
 
@@ -693,16 +693,16 @@ internal static partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static XmlDocument GetHandleXmlDocument(gcroot_XmlDocument* root)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		return (XmlDocument)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		return (XmlDocument)handle.Target;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static void FreeXmlDocumentHandle(gcroot_XmlDocument* root)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		handle.Free();
 		*(int*)root = 0;
 	}
 
@@ -743,8 +743,8 @@ internal static partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static gcroot_String* SetHandleString(gcroot_String* root, string t)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		gCHandle.Target = t;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		handle.Target = t;
 		return root;
 	}
 
@@ -763,8 +763,8 @@ internal static partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static gcroot_XmlDocument* SetHandleXmlDocument(gcroot_XmlDocument* root, XmlDocument t)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		gCHandle.Target = t;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		handle.Target = t;
 		return root;
 	}
 
@@ -835,10 +835,10 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static void DeleteThumbnail(OBJET_WRP_MANAGE* pObject)
 	{
-		uint num = *(uint*)((byte*)pObject + 6596);
-		if (num != 0)
+		uint thumbnail = *(uint*)((byte*)pObject + 6596);
+		if (thumbnail != 0)
 		{
-			DeleteObject((void*)num);
+			DeleteObject((void*)thumbnail);
 		}
 		*(int*)((byte*)pObject + 6596) = 0;
 	}
@@ -849,11 +849,11 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static HBITMAP__* GetThumbnail(OBJET_WRP_MANAGE* objet, int paramw, int paramh)
 	{
-		uint num = *(uint*)((byte*)objet + 6596);
+		uint thumbnail = *(uint*)((byte*)objet + 6596);
 		HBITMAP__* result;
-		if (num != 0)
+		if (thumbnail != 0)
 		{
-			result = (HBITMAP__*)num;
+			result = (HBITMAP__*)thumbnail;
 		}
 		else
 		{
@@ -864,11 +864,11 @@ internal static partial class Module1
 			// Offset 6432 holds the GCHandle of the managed page object that every bridge method
 			// below forwards to.
 			GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).DrawThumbnail(graphics, paramw, paramh);
-			void* ptr = bitmap.GetHbitmap().ToPointer();
+			void* hbitmap = bitmap.GetHbitmap().ToPointer();
 			graphics.Dispose();
 			bitmap.Dispose();
-			*(int*)((byte*)objet + 6596) = (int)ptr;
-			result = (HBITMAP__*)ptr;
+			*(int*)((byte*)objet + 6596) = (int)hbitmap;
+			result = (HBITMAP__*)hbitmap;
 		}
 		return result;
 	}
@@ -879,42 +879,42 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static int ExportScriptPre(OBJET_WRP_MANAGE* objet, int fp, int* objcount, int fpjs)
 	{
-		KernFileIO.KernFileIO kernFileIO = new KernFileIO.KernFileIO();
-		kernFileIO.hfile = fp;
-		KernFileIO.KernFileIO kernFileIO2 = new KernFileIO.KernFileIO();
-		kernFileIO2.hfile = fpjs;
-		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ExportDHTMLOtherScriptPre(kernFileIO, *objcount, kernFileIO2);
+		KernFileIO.KernFileIO file = new KernFileIO.KernFileIO();
+		file.hfile = fp;
+		KernFileIO.KernFileIO filejs = new KernFileIO.KernFileIO();
+		filejs.hfile = fpjs;
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ExportDHTMLOtherScriptPre(file, *objcount, filejs);
 		return 1;
 	}
 
 	internal unsafe static int ExportScriptNext(OBJET_WRP_MANAGE* objet, int fp, int* objcount, int fpjs)
 	{
-		KernFileIO.KernFileIO kernFileIO = new KernFileIO.KernFileIO();
-		kernFileIO.hfile = fp;
-		KernFileIO.KernFileIO kernFileIO2 = new KernFileIO.KernFileIO();
-		kernFileIO2.hfile = fpjs;
-		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ExportDHTMLOtherScriptNext(kernFileIO, *objcount, kernFileIO2);
+		KernFileIO.KernFileIO file = new KernFileIO.KernFileIO();
+		file.hfile = fp;
+		KernFileIO.KernFileIO filejs = new KernFileIO.KernFileIO();
+		filejs.hfile = fpjs;
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ExportDHTMLOtherScriptNext(file, *objcount, filejs);
 		return 1;
 	}
 
 	internal unsafe static void TestDraw(OBJET_WRP_MANAGE* objet, HDC__* hdc, int w, int h)
 	{
-		HDC__* ptr = _CreateCompatibleDC(hdc);
+		HDC__* memoryDC = _CreateCompatibleDC(hdc);
 		// The bitmap is selected into the memory DC, drawn into, and copied to the target.
 		// Selecting the original bitmap back before deleting is required, because a GDI bitmap
 		// cannot be deleted while it is selected.
 		Bitmap bitmap = new Bitmap(w, h);
-		HBITMAP__* ptr2 = (HBITMAP__*)bitmap.GetHbitmap().ToPointer();
+		HBITMAP__* hbitmap = (HBITMAP__*)bitmap.GetHbitmap().ToPointer();
 		bitmap.Dispose();
-		ptr2 = (HBITMAP__*)SelectObject(ptr, ptr2);
-		PrepareObjetDC((OBJET*)objet, ptr);
-		PrepareObjetDCAt((OBJET*)objet, ptr, 0, 0);
-		DrawObjet(objet, ptr, 0, 0, w, h, false);
+		hbitmap = (HBITMAP__*)SelectObject(memoryDC, hbitmap);
+		PrepareObjetDC((OBJET*)objet, memoryDC);
+		PrepareObjetDCAt((OBJET*)objet, memoryDC, 0, 0);
+		DrawObjet(objet, memoryDC, 0, 0, w, h, false);
 		// 13369376 is SRCCOPY (0x00CC0020), a straight copy of the memory DC into the target DC.
-		BitBlt(hdc, 0, 0, w, h, ptr, 0, 0, 13369376u);
-		ptr2 = (HBITMAP__*)SelectObject(ptr, ptr2);
-		DeleteObject(ptr2);
-		_DeleteDC(ptr);
+		BitBlt(hdc, 0, 0, w, h, memoryDC, 0, 0, 13369376u);
+		hbitmap = (HBITMAP__*)SelectObject(memoryDC, hbitmap);
+		DeleteObject(hbitmap);
+		_DeleteDC(memoryDC);
 	}
 
 	/// <summary>
@@ -922,10 +922,10 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static void RegenerateObjet(OBJET_WRP_MANAGE* objet)
 	{
-		uint num = *(uint*)((byte*)objet + 6596);
-		if (num != 0)
+		uint thumbnail = *(uint*)((byte*)objet + 6596);
+		if (thumbnail != 0)
 		{
-			DeleteObject((void*)num);
+			DeleteObject((void*)thumbnail);
 		}
 		*(int*)((byte*)objet + 6596) = 0;
 		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).ReGenerate();
@@ -938,8 +938,8 @@ internal static partial class Module1
 	internal unsafe static OBJET* CopyObjet(OBJET_WRP_MANAGE* objet, OBJET* source)
 	{
 		AssignObjet((OBJET*)objet, source);
-		CLMManageObject cLMManageObject = GetHandleManageObject((gcroot_CLMManageObject*)((byte*)source + 6432));
-		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).CopyFrom(cLMManageObject);
+		CLMManageObject sourceObject = GetHandleManageObject((gcroot_CLMManageObject*)((byte*)source + 6432));
+		GetHandleManageObject((gcroot_CLMManageObject*)((byte*)objet + 6432)).CopyFrom(sourceObject);
 		return (OBJET*)objet;
 	}
 
@@ -1053,26 +1053,26 @@ internal static partial class Module1
 	/// </summary>
 	internal unsafe static void AllocateContainerProxy(std._Container_base12* container, std.allocator_Container_proxy* _Al)
 	{
-		std._Container_proxy* ptr = AllocateProxies(_Al, 1u);
-		*(int*)ptr = (int)container;
-		*(int*)((byte*)ptr + 4) = 0;
-		*(int*)container = (int)ptr;
-		*(int*)ptr = (int)container;
+		std._Container_proxy* proxy = AllocateProxies(_Al, 1u);
+		*(int*)proxy = (int)container;
+		*(int*)((byte*)proxy + 4) = 0;
+		*(int*)container = (int)proxy;
+		*(int*)proxy = (int)container;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static CLMManageObject GetHandleManageObject(gcroot_CLMManageObject* root)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		return (CLMManageObject)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		return (CLMManageObject)handle.Target;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static void FreeManageObjectHandle(gcroot_CLMManageObject* root)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)root);
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)root);
+		handle.Free();
 		*(int*)root = 0;
 	}
 
@@ -1135,19 +1135,19 @@ internal static partial class Module1
 		{
 			_Throw_bad_array_new_length();
 		}
-		uint num = _Count * 8u;
+		uint bytes = _Count * 8u;
 		void* result;
-		if (num == 0u)
+		if (bytes == 0u)
 		{
 			result = null;
 		}
-		else if (num >= 4096u)
+		else if (bytes >= 4096u)
 		{
-			result = AllocateLargeAligned(num);
+			result = AllocateLargeAligned(bytes);
 		}
 		else
 		{
-			result = @new(num);
+			result = @new(bytes);
 		}
 		return (std._Container_proxy*)result;
 	}
